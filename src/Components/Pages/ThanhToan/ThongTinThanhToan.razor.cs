@@ -34,6 +34,7 @@ namespace JollyWeb.Components.Pages.ThanhToan
         //hiển thị ChiTietMonAn
         private List<ChiTietMonAnDTO> chiTietMonAnList = new();
         private KhachHangDTO khachHang = new();
+        private List<DiaChi> diaChis = new();
         private bool isLoading = true;
         private int discountAmount = 0;
         private bool IsAddressModalVisible = false;
@@ -121,6 +122,9 @@ namespace JollyWeb.Components.Pages.ThanhToan
 
                         checkoutModel.PhoneNumber = khachHang.Sdt ?? "";
                     }
+
+                    var allDiaChis = await apiService.GetAsync<List<DiaChi>>("DiaChi");
+                    diaChis = allDiaChis?.Where(x => x.KhachHangId == Id).ToList() ?? new();
 
                     var hinhThucs = await apiService.GetAsync<List<HinhThucThanhToanDTO>>("HinhThucThanhToan");
                     if (hinhThucs != null)

@@ -99,25 +99,6 @@ namespace JollyWeb.Components.Pages.ThanhToan
             builder.CloseRegion();
         }
 
-        protected override void OnInitialized()
-        {
-            // Initialize with sample data if empty (for demo purposes)
-            if (Addresses == null || Addresses.Count == 0)
-            {
-                Addresses = new List<DiaChi>
-                {
-                    new DiaChi
-                    {
-                        Tinh = "Hà Nội",
-                        QuanHuyen = "Quận Đống Đa",
-                        XaPhuong = "Phường Nam Đồng",
-                        DiaChiCuThe = "Căn hộ 12A, Block B",
-                        TrangThai = true
-                    },
-                };
-            }
-        }
-
         private async Task SelectAddress(DiaChi diaChi)
         {
             await OnAddressSelected.InvokeAsync(diaChi);

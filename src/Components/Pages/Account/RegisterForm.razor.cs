@@ -1,4 +1,3 @@
-using API.Data;
 using API.Models;
 using API.Models.DTO;
 using Blazored.LocalStorage;
