@@ -1,34 +1,20 @@
+using API.Models.DTO;
+
 namespace API.Models
 {
-    public class GioHang
+    // The stored records carry what their DTOs carry; the backend gives them their ids.
+    public class GioHang : GioHangDTO
     {
-        public string Id { get; set; }
-        public string ChiTietMonAnId { get; set; }
-        public string KhachHangid { get; set; }
-        public int Soluong { get; set; }
-        public decimal TongGia { get; set; }
     }
 
-    public class HoaDon
+    public class HoaDon : HoaDonDTO
     {
         public string Id { get; set; }
-        public string KhachHangId { get; set; }
-        public string LoaiHoaDon { get; set; }
-        public string TrangThai { get; set; }
-        public decimal TongTien { get; set; }
-        public decimal TongTienSauKhiGiam { get; set; }
-        public string? GhiChu { get; set; }
-        public string DiaChi { get; set; }
-        public string? HinhThucThanhToanId { get; set; }
     }
 
-    public class HoaDonChiTiet
+    public class HoaDonChiTiet : HoaDonChiTietDTO
     {
         public string Id { get; set; }
-        public string ChiTietMonAnId { get; set; }
-        public string HoaDonId { get; set; }
-        public int Soluong { get; set; }
-        public decimal ThanhTien { get; set; }
     }
 
     public class DiaChi
