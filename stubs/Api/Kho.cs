@@ -23,14 +23,19 @@ namespace Stubs.Api
         public static string? Lay(JsonObject item, string ten) =>
             item.FirstOrDefault(p => string.Equals(p.Key, ten, StringComparison.OrdinalIgnoreCase)).Value?.ToString();
 
+        private static void Bo(JsonObject item, string ten)
+        {
+            foreach (var key in item.Select(p => p.Key).Where(k => k.Equals(ten, StringComparison.OrdinalIgnoreCase)).ToList())
+            {
+                item.Remove(key);
+            }
+        }
+
         // Passwords stay here: what goes out is a copy without them.
         private static JsonObject BanSao(JsonObject item)
         {
             var copy = item.DeepClone().AsObject();
-            foreach (var key in copy.Select(p => p.Key).Where(k => k.Equals("matKhau", StringComparison.OrdinalIgnoreCase)).ToList())
-            {
-                copy.Remove(key);
-            }
+            Bo(copy, "matKhau");
             return copy;
         }
 
@@ -50,10 +55,7 @@ namespace Stubs.Api
                 {
                     return null;
                 }
-                foreach (var key in item.Select(p => p.Key).Where(k => k.Equals("id", StringComparison.OrdinalIgnoreCase)).ToList())
-                {
-                    item.Remove(key);
-                }
+                Bo(item, "id");
                 item["id"] = Guid.NewGuid().ToString("N")[..12];
                 ds.Add(item);
                 return BanSao(item);
