@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using JollyWeb.Service.IService;
 using VNPAY_CS_ASPX;
 
@@ -34,6 +35,20 @@ namespace JollyWeb.Service
                 pay.AddRequestData("vnp_BankCode", bankCode);
             }
             return pay.CreateRequestUrl(vnPay["BaseUrl"], vnPay["HashSecret"]);
+        }
+
+        // The gateway signs its answer like the request: every vnp_ field but the hash, with the same secret.
+        public bool ValidateSignature(NameValueCollection query)
+        {
+            var pay = new VnPayLibrary();
+            foreach (string? key in query)
+            {
+                if (key != null && key.StartsWith("vnp_") && key != "vnp_SecureHash" && key != "vnp_SecureHashType")
+                {
+                    pay.AddResponseData(key, query[key]);
+                }
+            }
+            return pay.ValidateSignature(query["vnp_SecureHash"], _config["VnPay:HashSecret"]);
         }
     }
 }

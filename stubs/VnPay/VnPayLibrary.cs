@@ -1,5 +1,6 @@
 // Stand-in for the VNPay merchant library (outside code, not available here): only the members
-// that JollyWeb.Service.VnPayService calls. It builds a real signed request address.
+// that JollyWeb.Service.VnPayService calls. It builds a real signed request address and checks the
+// signature of the gateway's answer the same way.
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -18,12 +19,19 @@ namespace VNPAY_CS_ASPX
             }
         }
 
+        public void AddResponseData(string key, string value) => AddRequestData(key, value);
+
         // Fields sorted by name, URL-encoded, signed with HMAC-SHA512 of the merchant secret.
-        public string CreateRequestUrl(string baseUrl, string hashSecret)
-        {
-            var query = string.Join("&", _requestData.Select(kv => WebUtility.UrlEncode(kv.Key) + "=" + WebUtility.UrlEncode(kv.Value)));
-            var hash = HMACSHA512.HashData(Encoding.UTF8.GetBytes(hashSecret), Encoding.UTF8.GetBytes(query));
-            return $"{baseUrl}?{query}&vnp_SecureHash={Convert.ToHexString(hash).ToLowerInvariant()}";
-        }
+        public string CreateRequestUrl(string baseUrl, string hashSecret) =>
+            $"{baseUrl}?{Query()}&vnp_SecureHash={Sign(hashSecret)}";
+
+        public bool ValidateSignature(string inputHash, string secretKey) =>
+            string.Equals(inputHash, Sign(secretKey), StringComparison.OrdinalIgnoreCase);
+
+        private string Query() =>
+            string.Join("&", _requestData.Select(kv => WebUtility.UrlEncode(kv.Key) + "=" + WebUtility.UrlEncode(kv.Value)));
+
+        private string Sign(string hashSecret) =>
+            Convert.ToHexString(HMACSHA512.HashData(Encoding.UTF8.GetBytes(hashSecret), Encoding.UTF8.GetBytes(Query()))).ToLowerInvariant();
     }
 }

@@ -60,6 +60,7 @@ public class AuthModalTests
         Register(modal, "moi", "0987654321");
 
         modal.WaitForAssertion(() => Assert.Contains("0987654321", modal.Find(".otp-form").TextContent));
+        Assert.DoesNotContain("matkhau1", shop.Browser.Storage["DangKyIndex"]);
         modal.Input(".otp-form input", Regex.Match(sms.ToString(), @"0987654321: (\d{6})").Groups[1].Value);
         modal.Submit(".otp-form");
 

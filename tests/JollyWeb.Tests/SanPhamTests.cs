@@ -63,6 +63,10 @@ public class SanPhamTests
         Assert.Contains("35", page.Find(".sale-price").TextContent);
         Assert.Contains("(5 có sẵn)", page.Find(".stock-info").TextContent);
         Assert.NotNull(page.Find(".quantity-controls input"));
+
+        shop.Kho.Them("ChiTietMonAn", new JsonObject { ["monAnId"] = "3", ["loaiVi"] = "Vải", ["kichCo"] = "Vừa", ["nguyenLieu"] = "Trà xanh", ["gia"] = 25000, ["trangThai"] = true, ["danhSachAnh"] = null });
+        page = Open(shop, "3");
+        Assert.Equal("Trà đào", page.Find(".detail-title").TextContent);
     }
 
     [Fact]
@@ -79,6 +83,13 @@ public class SanPhamTests
         page.Change(".size-select", "Vừa");
         Assert.Equal(new[] { "Cay", "Truyền thống" }, Options(page, ".flavor-select"));
         Assert.Equal(new[] { "Đùi gà" }, Options(page, ".material-select"));
+
+        page.Change(".material-select", "Đùi gà");
+        page.Render(p => p.Add(x => x.MonAnId, "2"));
+        page.WaitForAssertion(() => Assert.Equal("Mì Ý sốt bò", page.Find(".detail-title").TextContent));
+        Assert.Contains("Giá từ:", page.Find(".detail-price").TextContent);
+        Assert.Empty(page.FindAll(".quantity-controls"));
+        Assert.Null(page.Find(".flavor-select").GetAttribute("value"));
     }
 
     [Fact]
@@ -133,6 +144,13 @@ public class SanPhamTests
         page.Change(".quantity-controls input", "3");
         page.Click(".add-to-cart");
         page.WaitForAssertion(() => Assert.Equal(5, (int)shop.Table("GioHang")[0]["soluong"]!));
+        Assert.Equal(175000m, (decimal)shop.Table("GioHang")[0]["tongGia"]!);
         Assert.Single(shop.Table("GioHang"));
+
+        Choose(page, "Cay", "Lớn", "Cánh gà");
+        page.Change(".quantity-controls input", "0");
+        page.Click(".add-to-cart");
+        page.WaitForAssertion(() => Assert.Equal(2, shop.Table("GioHang").Count));
+        Assert.Equal((1, 60000m), ((int)shop.Table("GioHang")[1]["soluong"]!, (decimal)shop.Table("GioHang")[1]["tongGia"]!));
     }
 }

@@ -30,6 +30,10 @@ public class ThanhToanTests
         return page;
     }
 
+    // HMAC-SHA512 of the merchant secret, as the gateway signs.
+    private static string Sign(Shop shop, string query) => Convert.ToHexString(HMACSHA512.HashData(
+        Encoding.UTF8.GetBytes(shop.Web.Services.GetRequiredService<IConfiguration>()["VnPay:HashSecret"]!), Encoding.UTF8.GetBytes(query)));
+
     private static void ChooseAddress(IRenderedComponent<ThongTinThanhToan> page)
     {
         page.Click(".address-btn");
@@ -146,9 +150,7 @@ public class ThanhToanTests
         var query = new Uri(shop.Nav.Uri).Query.TrimStart('?');
         var signed = query[..query.IndexOf("&vnp_SecureHash=")];
         var fields = HttpUtility.ParseQueryString(query);
-        var secret = shop.Web.Services.GetRequiredService<IConfiguration>()["VnPay:HashSecret"]!;
-        var hash = Convert.ToHexString(HMACSHA512.HashData(Encoding.UTF8.GetBytes(secret), Encoding.UTF8.GetBytes(signed)));
-        Assert.Equal(hash, fields["vnp_SecureHash"], ignoreCase: true);
+        Assert.Equal(Sign(shop, signed), fields["vnp_SecureHash"], ignoreCase: true);
         var names = signed.Split('&').Select(p => p.Split('=')[0]).ToList();
         Assert.Equal(names.Order(StringComparer.Ordinal), names);
         Assert.Equal("18500000", fields["vnp_Amount"]);
@@ -157,29 +159,38 @@ public class ThanhToanTests
     }
 
     [Fact]
-    public void A_failed_payment_shows_the_failure_card_and_goes_home_without_an_order()
+    public void A_failed_or_unsigned_payment_shows_the_failure_card_and_goes_home_without_an_order()
     {
         using var shop = new Shop("kh1");
         shop.Browser.Storage["pendingOrder"] = "{}";
-        shop.Nav.NavigateTo("/payment-result?vnp_ResponseCode=24&vnp_TransactionStatus=02&vnp_TxnRef=77");
-        var page = shop.Render<Payment>();
+        foreach (var query in new[] { "vnp_ResponseCode=24&vnp_TransactionStatus=02&vnp_TxnRef=77", "vnp_ResponseCode=00&vnp_TransactionStatus=00&vnp_TxnRef=77" })
+        {
+            shop.Nav.NavigateTo("/payment-result?" + query);
+            var page = shop.Render<Payment>();
 
-        Assert.Contains("#77", page.Find(".payment-status-card.fail").TextContent);
-        page.WaitForAssertion(() => Assert.Equal("/", new Uri(shop.Nav.Uri).AbsolutePath));
+            Assert.Contains("#77", page.Find(".payment-status-card.fail").TextContent);
+            page.WaitForAssertion(() => Assert.Equal("/", new Uri(shop.Nav.Uri).AbsolutePath));
+        }
         Assert.Empty(shop.Table("HoaDon"));
     }
 
     [Fact]
-    public void A_paid_return_creates_the_pending_order_and_goes_home()
+    public void A_paid_return_creates_the_pending_order_once_and_goes_home()
     {
         using var shop = new Shop("kh1");
         PutInCart(shop, "12", 2, 120000);
         shop.Browser.Storage["checkoutItems"] = JsonSerializer.Serialize(new[] { new ChiTietMonAnDTO { Id = "12", Gia = 60000, SoLuongDat = 2 } });
         shop.Browser.Storage["pendingOrder"] = JsonSerializer.Serialize(new HoaDonDTO { DiaChi = "Số 1, Hà Nội", HinhThucThanhToanId = "2" });
-        shop.Nav.NavigateTo("/payment-result?vnp_ResponseCode=00&vnp_TransactionStatus=00&vnp_TxnRef=78");
+        const string paid = "vnp_Amount=12000000&vnp_ResponseCode=00&vnp_TransactionStatus=00&vnp_TxnRef=78";
+        var paidReturn = $"/payment-result?{paid}&vnp_SecureHash={Sign(shop, paid)}";
+        shop.Nav.NavigateTo(paidReturn);
         var page = shop.Render<Payment>();
 
         Assert.NotNull(page.Find(".payment-status-card.success"));
+        page.WaitForAssertion(() => Assert.Equal("/", new Uri(shop.Nav.Uri).AbsolutePath));
+        Assert.False(shop.Browser.Storage.ContainsKey("pendingOrder"));
+        shop.Nav.NavigateTo(paidReturn);
+        page = shop.Render<Payment>();
         page.WaitForAssertion(() => Assert.Equal("/", new Uri(shop.Nav.Uri).AbsolutePath));
         var hoaDon = Assert.Single(shop.Table("HoaDon"));
         Assert.Equal(("2", "Số 1, Hà Nội", 120000m), ((string?)hoaDon["hinhThucThanhToanId"], (string?)hoaDon["diaChi"], (decimal)hoaDon["tongTien"]!));

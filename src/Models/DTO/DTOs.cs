@@ -23,6 +23,8 @@ namespace API.Models.DTO
         public string NguyenLieu { get; set; }
         public decimal Gia { get; set; }
         public decimal GiaGiam { get; set; }
+        // The price the customer pays: the sale price when there is one, as the product page shows it.
+        public decimal GiaBan => GiaGiam > 0 && GiaGiam < Gia ? GiaGiam : Gia;
         public int Soluong { get; set; }
         public bool TrangThai { get; set; }
         public List<AnhDTO> DanhSachAnh { get; set; } = new();

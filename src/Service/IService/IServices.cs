@@ -39,5 +39,6 @@ namespace JollyWeb.Service.IService
     public interface IVnPayService
     {
         string CreatePaymentUrl(decimal amount, string orderId, string orderInfo, string? bankCode, string locale);
+        bool ValidateSignature(System.Collections.Specialized.NameValueCollection query);
     }
 }

@@ -411,6 +411,9 @@ namespace JollyWeb.Components.Pages.SanPham
         private async Task LoadProduct()
         {
             isLoading = true;
+            // Một món khác: bỏ lựa chọn của món trước
+            _selectedLoaiVi = _selectedKichCo = _selectedNguyenLieu = null;
+            selectedChiTiet = null;
             StateHasChanged();
 
             try
@@ -443,7 +446,7 @@ namespace JollyWeb.Components.Pages.SanPham
                     .ToList();
 
                     // Ảnh ban đầu: luôn lấy từ DB
-                    displayedImages = ChiTietList.SelectMany(c => c.DanhSachAnh)
+                    displayedImages = ChiTietList.SelectMany(c => c.DanhSachAnh ?? new List<AnhDTO>())
                                                  .Select(a => a.DuongDan)
                                                  .DistinctBy(x => x)
                                                  .ToList();
@@ -551,6 +554,7 @@ namespace JollyWeb.Components.Pages.SanPham
             {
                 if (!string.IsNullOrEmpty(Id))
                 {
+                    selectedQuantity = Math.Max(1, Math.Min(selectedQuantity, selectedChiTiet.Soluong));
                     // ✅ Lấy danh sách giỏ hàng
                     var cart = await apiService.GetAsync<List<GioHangDTO>>("GioHang");
                     cartItems = cart?.Where(x => x.KhachHangid == Id).ToList() ?? new();
@@ -568,7 +572,7 @@ namespace JollyWeb.Components.Pages.SanPham
                             newQty = selectedChiTiet.Soluong;
 
                         existingItem.Soluong = newQty;
-                        existingItem.TongGia = existingItem.Soluong * selectedChiTiet.Gia;
+                        existingItem.TongGia = existingItem.Soluong * selectedChiTiet.GiaBan;
 
                         // PUT để update
                         bool updated = await apiService.PutAsync("GioHang", _mapper.Map<API.Models.GioHang>(existingItem));
@@ -586,7 +590,7 @@ namespace JollyWeb.Components.Pages.SanPham
                             ChiTietMonAnId = selectedChiTiet.Id,
                             Soluong = selectedQuantity,
                             KhachHangid = Id,
-                            TongGia = selectedChiTiet.Gia * selectedQuantity,
+                            TongGia = selectedChiTiet.GiaBan * selectedQuantity,
                         };
 
                         var addItem = await apiService.PostAsync<API.Models.GioHang, API.Models.GioHang>(

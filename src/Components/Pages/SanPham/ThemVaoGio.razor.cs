@@ -23,6 +23,7 @@ namespace JollyWeb.Components.Pages.SanPham
             {
                 if (!string.IsNullOrEmpty(Id))
                 {
+                    selectedQuantity = Math.Max(1, Math.Min(selectedQuantity, selectedChiTiet.Soluong));
                     // Lấy giỏ hàng
                     var gioHangs = await apiService.GetAsync<List<GioHangDTO>>("GioHang");
                     cartItems = gioHangs.Where(x => x.KhachHangid == Id).ToList() ?? new List<GioHangDTO>();
@@ -40,7 +41,7 @@ namespace JollyWeb.Components.Pages.SanPham
                         }
 
                         existingItem.Soluong = newQuantity;
-                        existingItem.TongGia = existingItem.Soluong * selectedChiTiet.Gia;
+                        existingItem.TongGia = existingItem.Soluong * selectedChiTiet.GiaBan;
                         var success = await apiService.PutAsync("GioHang", _mapper.Map<GioHang>(existingItem));
                         if (success)
                         {
@@ -56,7 +57,7 @@ namespace JollyWeb.Components.Pages.SanPham
                             ChiTietMonAnId = selectedChiTiet.Id,
                             Soluong = selectedQuantity,
                             KhachHangid = Id,
-                            TongGia = selectedChiTiet.Gia * selectedQuantity
+                            TongGia = selectedChiTiet.GiaBan * selectedQuantity
                         };
 
                         var result =

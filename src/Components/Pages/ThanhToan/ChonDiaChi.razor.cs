@@ -86,7 +86,7 @@ namespace JollyWeb.Components.Pages.ThanhToan
 
             builder.OpenElement(11, "div");
             builder.AddAttribute(12, "class", "address-text");
-            builder.AddContent(13, address.DiaChiCuThe);
+            builder.AddContent(13, $"{address.DiaChiCuThe}, {address.XaPhuong}, {address.QuanHuyen}, {address.Tinh}");
             builder.CloseElement();
 
             if (address.TrangThai)

@@ -22,6 +22,7 @@ namespace JollyWeb.Components.Pages.ThanhToan
         [Inject] private IJSRuntime JS { get; set; }
         [Inject] private ILocalStorageService LocalStorage { get; set; }
         [Inject] private NavigationManager Nav { get; set; }
+        [Inject] private IVnPayService vnPayService { get; set; }
 
         [Parameter] public string status { get; set; }
         [Parameter] public string orderId { get; set; }
@@ -33,7 +34,7 @@ namespace JollyWeb.Components.Pages.ThanhToan
         private bool _hasInitialized = false;
 
         private decimal TotalAmount =>
-            chiTietMonAnList.Sum(item => item.Gia * item.SoLuongDat);
+            chiTietMonAnList.Sum(item => item.GiaBan * item.SoLuongDat);
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -97,7 +98,7 @@ namespace JollyWeb.Components.Pages.ThanhToan
             var vnp_ResponseCode = query["vnp_ResponseCode"];
             orderId = query["vnp_TxnRef"];
 
-            if (vnp_TransactionStatus == "00" && vnp_ResponseCode == "00")
+            if (vnp_TransactionStatus == "00" && vnp_ResponseCode == "00" && vnPayService.ValidateSignature(query))
             {
                 status = "success";
                 _ = Task.Run(async () =>
@@ -144,11 +145,14 @@ namespace JollyWeb.Components.Pages.ThanhToan
                     var vnp_ResponseCode = query["vnp_ResponseCode"];
                     orderId = query["vnp_TxnRef"];
 
-                    if (vnp_TransactionStatus == "00" && vnp_ResponseCode == "00")
+                    if (vnp_TransactionStatus == "00" && vnp_ResponseCode == "00" && vnPayService.ValidateSignature(query))
                     {
                         status = "success";
-                        // Confirm order
-                        await ConfirmOrder();
+                        // Confirm order, once, for the amount that was paid
+                        if (query["vnp_Amount"] == ((long)(TotalAmount * 100)).ToString())
+                        {
+                            await ConfirmOrder();
+                        }
                         // Navigate after delay
                         await Task.Delay(3000);
                         Nav.NavigateTo("/", forceLoad: true);
@@ -200,7 +204,7 @@ namespace JollyWeb.Components.Pages.ThanhToan
                             ChiTietMonAnId = item.Id,
                             HoaDonId = hoaDonResult.Id,
                             Soluong = item.SoLuongDat,
-                            ThanhTien = item.Gia * item.SoLuongDat
+                            ThanhTien = item.GiaBan * item.SoLuongDat
                         };
 
                         var hoaDonChiTietResult = await apiService.PostAsync<HoaDonChiTiet, HoaDonChiTiet>(
@@ -220,6 +224,8 @@ namespace JollyWeb.Components.Pages.ThanhToan
                         }
 
                     }
+                    await LocalStorage.RemoveItemAsync("pendingOrder");
+                    await LocalStorage.RemoveItemAsync("checkoutItems");
                 }
             }
             catch (Exception ex)

@@ -176,7 +176,7 @@ namespace JollyWeb.Components.Pages.ThanhToan
                         hoaDonCTITemp.ChiTietMonAnId = item.Id;
                         hoaDonCTITemp.HoaDonId = result.Id;
                         hoaDonCTITemp.Soluong = item.SoLuongDat;
-                        hoaDonCTITemp.ThanhTien = item.Gia * item.SoLuongDat;
+                        hoaDonCTITemp.ThanhTien = item.GiaBan * item.SoLuongDat;
 
                         var hoaDonCTIResult = await apiService
                             .PostAsync<HoaDonChiTiet, HoaDonChiTiet>("HoaDonChiTiet", _mapper.Map<HoaDonChiTiet>(hoaDonCTITemp));
@@ -257,7 +257,7 @@ namespace JollyWeb.Components.Pages.ThanhToan
             catch (Exception) { }
         }
 
-        private decimal TotalAmount => chiTietMonAnList.Sum(item => item.Gia * item.SoLuongDat);
+        private decimal TotalAmount => chiTietMonAnList.Sum(item => item.GiaBan * item.SoLuongDat);
 
         private async Task HandleSubmit()
         {
